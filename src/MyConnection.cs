@@ -1,0 +1,111 @@
+namespace TCPUDP
+{
+    using System.Net;
+    using System.Net.Sockets;
+
+    /// <summary>
+    /// Connection object that routes its socket events to the UI: state changes go to the worker
+    /// panel, accepted clients and received datagrams go to a document window.
+    /// </summary>
+    internal class MyConnection : MySocket
+    {
+        private string name;
+        private DummyMain docForm;
+        private MyConnection serverConn;
+        private bool isAuto;
+
+        internal MyConnection()
+        {
+            // The delegates are wired in the constructor so the base socket can report events as
+            // soon as it starts.
+            base.ChangeStateMethod = new ChangeStateDel(this.changeState);
+            base.tcpListenCallBackDelMethod = new TCPListenCallBackDel(this.tcpListenCallBack);
+            base.udpListenCallBackDelMethod = new UDPListenCallBackDel(this.udpListenCallBack);
+        }
+
+        private void changeState(TCPUDP.WorkTypeState state)
+        {
+            Program.form1.m_workerWindow.ChangeState(this, state);
+        }
+
+        internal DummyMain DocForm
+        {
+            get
+            {
+                return this.docForm;
+            }
+            set
+            {
+                this.docForm = value;
+            }
+        }
+
+        internal bool IsAuto
+        {
+            get
+            {
+                return this.isAuto;
+            }
+            set
+            {
+                this.isAuto = value;
+            }
+        }
+
+        internal string Name
+        {
+            get
+            {
+                return this.name;
+            }
+            set
+            {
+                this.name = value;
+            }
+        }
+
+        internal MyConnection ServerConn
+        {
+            get
+            {
+                return this.serverConn;
+            }
+            set
+            {
+                this.serverConn = value;
+            }
+        }
+
+        private void tcpListenCallBack(object o, System.Net.Sockets.Socket s)
+        {
+            MyConnection server = (MyConnection) o;
+            // The accepted socket becomes a client connection of the listening server passed in as
+            // o.
+            MyConnection conn = Program.AddServerClient(server, s);
+            if ((conn != null) && (conn.DocForm != null))
+            {
+                if (!conn.DocForm.IsDisposed)
+                {
+                    // A disposed window is skipped, since it can no longer show data.
+                    conn.DocForm.ReceiveData();
+                }
+            }
+        }
+
+        private void udpListenCallBack(byte[] data, int length, System.Net.EndPoint s)
+        {
+            MyConnection conn = Program.AddServerClient(this, s);
+            // When one window is shared by all clients, the sender's address and port are left out
+            // of the shown data.
+            if (!Program.ISEVERYONE)
+            {
+                System.Net.IPEndPoint ipe = (System.Net.IPEndPoint) s;
+                conn.docForm.receiveData(data, length, ipe.Address.ToString() + ":" + ipe.Port);
+            }
+            else
+            {
+                conn.docForm.receiveData(data, length);
+            }
+        }
+    }
+}
