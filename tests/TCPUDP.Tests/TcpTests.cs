@@ -13,7 +13,7 @@ namespace TCPUDP.Tests
             MyConnection s = NewConnForm.CreateConn(ModeState.Server, MyconnType.TCP, "127.0.0.1", port.ToString(), "", "");
             Select(s);
             form.m_StartServer_Click(null, null);
-            Assert.True(WaitFor(() => s.WorkType == WorkTypeState.Open));
+            Assert.True(WaitFor(() => s.WorkType == WorkTypeState.Open && Tree.Nodes[1].Nodes[0].ImageIndex == 6));
             return s;
         }
 
@@ -30,7 +30,6 @@ namespace TCPUDP.Tests
         {
             int port = FreePort();
             MyConnection server = StartServer(port);
-            Assert.Equal(6, Tree.Nodes[1].Nodes[0].ImageIndex);
             TcpClient a = new TcpClient("127.0.0.1", port);
             TcpClient b = new TcpClient("127.0.0.1", port);
             Assert.True(WaitFor(() => Program.ServerClients.Count == 2));
@@ -61,8 +60,7 @@ namespace TCPUDP.Tests
             TcpListener peer = new TcpListener(IPAddress.Loopback, port);
             peer.Start();
             MyConnection c = Connect(port);
-            Assert.True(WaitFor(() => c.WorkType == WorkTypeState.Open));
-            Assert.Equal(4, Tree.Nodes[0].Nodes[0].ImageIndex);
+            Assert.True(WaitFor(() => c.WorkType == WorkTypeState.Open && Tree.Nodes[0].Nodes[0].ImageIndex == 4));
             TcpClient p = peer.AcceptTcpClient();
             Get<CheckBox>(c.DocForm, "chkSendHex").Checked = true;
             Call(c.DocForm, "chkSendHex_Click", null, null);
@@ -99,8 +97,7 @@ namespace TCPUDP.Tests
         public void RefusedConnectionShowsTheErrorIcon()
         {
             MyConnection c = Connect(FreePort());
-            Assert.True(WaitFor(() => c.WorkType == WorkTypeState.Error));
-            Assert.Equal(3, Tree.Nodes[0].Nodes[0].ImageIndex);
+            Assert.True(WaitFor(() => c.WorkType == WorkTypeState.Error && Tree.Nodes[0].Nodes[0].ImageIndex == 3));
             Assert.False(Get<Button>(c.DocForm, "btnSend").Enabled);
         }
 
