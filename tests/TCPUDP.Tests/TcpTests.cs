@@ -43,6 +43,7 @@ namespace TCPUDP.Tests
             Assert.True(Get<Button>(ca.DocForm, "btnSend").Enabled);
             Send(cb, "to b");
             Assert.Equal("to b", Read(b.GetStream(), 4));
+            Assert.True(WaitFor(() => cb.SendCount == 0 && Get<Label>(cb.DocForm, "lblCount").Text.StartsWith("Sent: 4 ")));
 
             Select(server);
             form.m_StopServer_Click(null, null);

@@ -53,13 +53,14 @@ namespace TCPUDP.Tests
 
         public void Dispose()
         {
+            Pump(100);
             form.m_DelAllConnect_Click(null, null);
             foreach (MyConnection s in Program.Servers.ToArray())
             {
                 Program.StopServer(s);
             }
+            Pump(100);
             form.Dispose();
-            Application.DoEvents();
             closer.Dispose();
             Assert.Empty(shown);
         }
@@ -143,6 +144,11 @@ namespace TCPUDP.Tests
         /// </summary>
         internal static string Read(NetworkStream s, int count, int ms = 5000)
         {
+            return Encoding.Default.GetString(ReadBytes(s, count, ms));
+        }
+
+        internal static byte[] ReadBytes(NetworkStream s, int count, int ms = 5000)
+        {
             MemoryStream got = new MemoryStream();
             byte[] b = new byte[65536];
             WaitFor(() =>
@@ -153,7 +159,7 @@ namespace TCPUDP.Tests
                 }
                 return got.Length >= count;
             }, ms);
-            return Encoding.Default.GetString(got.ToArray());
+            return got.ToArray();
         }
     }
 
