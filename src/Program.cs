@@ -208,6 +208,7 @@ namespace TCPUDP
             else
             {
                 conn.DocForm.Text = conn.DocForm.TabText = conn.Name;
+                form1.ActiveMain = conn.DocForm;
             }
             form1.m_workerWindow.RefreshWorker(conn, RefreshType.Create);
             form1.m_workerWindow.ChangeState(conn, WorkTypeState.Open);
