@@ -10,14 +10,6 @@ namespace TCPUDP.Tests
 {
     public class RetryTests : TestApp
     {
-        private MyConnection Connect(int port)
-        {
-            MyConnection c = NewConnForm.CreateConn(ModeState.Client, MyconnType.TCP, "127.0.0.1", port.ToString(), "0", "");
-            Select(c);
-            form.m_Connect_Click(null, null);
-            return c;
-        }
-
         [Fact]
         public void ClientReconnectsOnceTheServerListensButNotAfterADisconnect()
         {
@@ -54,12 +46,8 @@ namespace TCPUDP.Tests
         {
             Program.USINGBEFORE = true;
             int port = FreePort();
-            MyConnection server = NewConnForm.CreateConn(ModeState.Server, MyconnType.TCP, "127.0.0.1", port.ToString(), "", "");
-            Select(server);
-            form.m_StartServer_Click(null, null);
-            TcpClient first = null;
-            Assert.True(WaitFor(() => server.WorkType == WorkTypeState.Open));
-            first = new TcpClient("127.0.0.1", port);
+            StartServer(MyconnType.TCP, port);
+            TcpClient first = new TcpClient("127.0.0.1", port);
             first.GetStream().Write(new byte[] { 0x61 }, 0, 1);
             Assert.True(WaitFor(() => Program.ServerClients.Count == 1 && Received(Program.ServerClients[0]) == "a"));
             DummyMain window = Program.ServerClients[0].DocForm;

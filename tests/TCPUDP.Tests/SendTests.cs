@@ -16,9 +16,7 @@ namespace TCPUDP.Tests
         {
             peer = new TcpListener(IPAddress.Loopback, 0);
             peer.Start();
-            MyConnection c = NewConnForm.CreateConn(ModeState.Client, MyconnType.TCP, "127.0.0.1", ((IPEndPoint)peer.LocalEndpoint).Port.ToString(), "0", "");
-            Select(c);
-            form.m_Connect_Click(null, null);
+            MyConnection c = Connect(((IPEndPoint)peer.LocalEndpoint).Port);
             Assert.True(WaitFor(() => c.WorkType == WorkTypeState.Open));
             return c;
         }

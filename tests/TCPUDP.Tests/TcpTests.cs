@@ -8,28 +8,11 @@ namespace TCPUDP.Tests
 {
     public class TcpTests : TestApp
     {
-        private MyConnection StartServer(int port)
-        {
-            MyConnection s = NewConnForm.CreateConn(ModeState.Server, MyconnType.TCP, "127.0.0.1", port.ToString(), "", "");
-            Select(s);
-            form.m_StartServer_Click(null, null);
-            Assert.True(WaitFor(() => s.WorkType == WorkTypeState.Open && Tree.Nodes[1].Nodes[0].ImageIndex == 6));
-            return s;
-        }
-
-        private MyConnection Connect(int port)
-        {
-            MyConnection c = NewConnForm.CreateConn(ModeState.Client, MyconnType.TCP, "127.0.0.1", port.ToString(), "0", "");
-            Select(c);
-            form.m_Connect_Click(null, null);
-            return c;
-        }
-
         [Fact]
         public void ServerGivesEachAcceptedClientItsNodeAndWindow()
         {
             int port = FreePort();
-            MyConnection server = StartServer(port);
+            MyConnection server = StartServer(MyconnType.TCP, port);
             TcpClient a = new TcpClient("127.0.0.1", port);
             TcpClient b = new TcpClient("127.0.0.1", port);
             Assert.True(WaitFor(() => Program.ServerClients.Count == 2));
@@ -122,7 +105,7 @@ namespace TCPUDP.Tests
         public void DisconnectAllReconnectDeleteClientAndDeleteAll()
         {
             int port = FreePort();
-            MyConnection server = StartServer(port);
+            MyConnection server = StartServer(MyconnType.TCP, port);
             MyConnection c = Connect(port);
             Assert.True(WaitFor(() => c.WorkType == WorkTypeState.Open && Program.ServerClients.Count == 1));
             form.m_DisconnectAll_Click(null, null);

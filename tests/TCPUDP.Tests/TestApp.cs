@@ -65,6 +65,29 @@ namespace TCPUDP.Tests
             Assert.Empty(shown);
         }
 
+        /// <summary>
+        /// Creates a server and starts it from the menu, as a user does.
+        /// </summary>
+        internal MyConnection StartServer(MyconnType type, int port, string group = "")
+        {
+            MyConnection s = NewConnForm.CreateConn(ModeState.Server, type, "127.0.0.1", port.ToString(), "", group);
+            Select(s);
+            form.m_StartServer_Click(null, null);
+            Assert.True(WaitFor(() => s.WorkType == WorkTypeState.Open && Tree.Nodes[1].Nodes[0].ImageIndex == 6));
+            return s;
+        }
+
+        /// <summary>
+        /// Creates a TCP client of 127.0.0.1:port and connects it from the menu.
+        /// </summary>
+        internal MyConnection Connect(int port)
+        {
+            MyConnection c = NewConnForm.CreateConn(ModeState.Client, MyconnType.TCP, "127.0.0.1", port.ToString(), "0", "");
+            Select(c);
+            form.m_Connect_Click(null, null);
+            return c;
+        }
+
         internal static bool WaitFor(Func<bool> condition, int ms = 5000)
         {
             DateTime end = DateTime.Now.AddMilliseconds(ms);

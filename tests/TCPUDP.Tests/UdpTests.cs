@@ -8,15 +8,6 @@ namespace TCPUDP.Tests
 {
     public class UdpTests : TestApp
     {
-        private MyConnection StartServer(MyconnType type, int port, string group = "")
-        {
-            MyConnection s = NewConnForm.CreateConn(ModeState.Server, type, "127.0.0.1", port.ToString(), "", group);
-            Select(s);
-            form.m_StartServer_Click(null, null);
-            Assert.True(WaitFor(() => s.WorkType == WorkTypeState.Open && Tree.Nodes[1].Nodes[0].ImageIndex == 6));
-            return s;
-        }
-
         private static UdpClient Peer(string text, int port)
         {
             UdpClient u = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
