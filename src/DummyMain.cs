@@ -17,6 +17,7 @@ namespace TCPUDP
     {
         private System.ComponentModel.IContainer components = null;
         private TextBox txtReceive;
+        private Panel panelSend;
         private CheckBox chkReceiveHex;
         private Label lblCount;
         private BTextBox txtSend;
@@ -58,6 +59,7 @@ namespace TCPUDP
         {
             this.components = new System.ComponentModel.Container();
             this.txtReceive = new TextBox();
+            this.panelSend = new Panel();
             this.chkReceiveHex = new CheckBox();
             this.lblCount = new Label();
             this.txtSend = new BTextBox();
@@ -71,38 +73,39 @@ namespace TCPUDP
             this.chkRepeat = new CheckBox();
             this.autoTimer = new Timer(this.components);
             this.retryTimer = new Timer(this.components);
+            this.panelSend.SuspendLayout();
             this.SuspendLayout();
             // 
             // txtReceive
             // 
-            this.txtReceive.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            this.txtReceive.Location = new Point(3, 3);
+            this.txtReceive.Dock = DockStyle.Fill;
+            this.txtReceive.Location = new Point(0, 0);
             this.txtReceive.Multiline = true;
             this.txtReceive.Name = "txtReceive";
             this.txtReceive.ReadOnly = true;
             this.txtReceive.ScrollBars = ScrollBars.Vertical;
-            this.txtReceive.Size = new Size(554, 220);
+            this.txtReceive.Size = new Size(560, 226);
             this.txtReceive.TabIndex = 0;
             // 
             // chkReceiveHex
             // 
-            this.chkReceiveHex.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
-            this.chkReceiveHex.Location = new Point(3, 228);
+            this.chkReceiveHex.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+            this.chkReceiveHex.Location = new Point(3, 2);
             this.chkReceiveHex.Name = "chkReceiveHex";
             this.chkReceiveHex.Size = new Size(120, 18);
             this.chkReceiveHex.TabIndex = 1;
             // 
             // lblCount
             // 
-            this.lblCount.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
-            this.lblCount.Location = new Point(130, 230);
+            this.lblCount.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+            this.lblCount.Location = new Point(130, 4);
             this.lblCount.Name = "lblCount";
             this.lblCount.Size = new Size(420, 14);
             // 
             // txtSend
             // 
-            this.txtSend.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            this.txtSend.Location = new Point(3, 250);
+            this.txtSend.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+            this.txtSend.Location = new Point(3, 24);
             this.txtSend.Multiline = true;
             this.txtSend.Name = "txtSend";
             this.txtSend.ScrollBars = ScrollBars.Vertical;
@@ -111,8 +114,8 @@ namespace TCPUDP
             // 
             // chkSendHex
             // 
-            this.chkSendHex.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
-            this.chkSendHex.Location = new Point(3, 340);
+            this.chkSendHex.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+            this.chkSendHex.Location = new Point(3, 114);
             this.chkSendHex.Name = "chkSendHex";
             this.chkSendHex.Size = new Size(70, 18);
             this.chkSendHex.TabIndex = 3;
@@ -120,8 +123,8 @@ namespace TCPUDP
             // 
             // btnSend
             // 
-            this.btnSend.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
-            this.btnSend.Location = new Point(76, 337);
+            this.btnSend.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+            this.btnSend.Location = new Point(76, 111);
             this.btnSend.Name = "btnSend";
             this.btnSend.Size = new Size(70, 23);
             this.btnSend.TabIndex = 4;
@@ -129,8 +132,8 @@ namespace TCPUDP
             // 
             // btnSendFile
             // 
-            this.btnSendFile.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
-            this.btnSendFile.Location = new Point(150, 337);
+            this.btnSendFile.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+            this.btnSendFile.Location = new Point(150, 111);
             this.btnSendFile.Name = "btnSendFile";
             this.btnSendFile.Size = new Size(80, 23);
             this.btnSendFile.TabIndex = 5;
@@ -138,8 +141,8 @@ namespace TCPUDP
             // 
             // btnPause
             // 
-            this.btnPause.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
-            this.btnPause.Location = new Point(234, 337);
+            this.btnPause.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+            this.btnPause.Location = new Point(234, 111);
             this.btnPause.Name = "btnPause";
             this.btnPause.Size = new Size(60, 23);
             this.btnPause.TabIndex = 6;
@@ -147,8 +150,8 @@ namespace TCPUDP
             // 
             // chkAuto
             // 
-            this.chkAuto.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
-            this.chkAuto.Location = new Point(302, 340);
+            this.chkAuto.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+            this.chkAuto.Location = new Point(302, 114);
             this.chkAuto.Name = "chkAuto";
             this.chkAuto.Size = new Size(90, 18);
             this.chkAuto.TabIndex = 7;
@@ -156,8 +159,8 @@ namespace TCPUDP
             // 
             // txtInterval
             // 
-            this.txtInterval.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
-            this.txtInterval.Location = new Point(394, 338);
+            this.txtInterval.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+            this.txtInterval.Location = new Point(394, 112);
             this.txtInterval.Name = "txtInterval";
             this.txtInterval.Size = new Size(50, 21);
             this.txtInterval.TabIndex = 8;
@@ -165,19 +168,38 @@ namespace TCPUDP
             // 
             // lblMs
             // 
-            this.lblMs.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
-            this.lblMs.Location = new Point(446, 342);
+            this.lblMs.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+            this.lblMs.Location = new Point(446, 116);
             this.lblMs.Name = "lblMs";
             this.lblMs.Size = new Size(30, 14);
             // 
             // chkRepeat
             // 
-            this.chkRepeat.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
-            this.chkRepeat.Location = new Point(478, 340);
+            this.chkRepeat.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+            this.chkRepeat.Location = new Point(478, 114);
             this.chkRepeat.Name = "chkRepeat";
             this.chkRepeat.Size = new Size(90, 18);
             this.chkRepeat.TabIndex = 9;
             this.chkRepeat.Click += new EventHandler(this.chkRepeat_Click);
+            // 
+            // panelSend
+            // 
+            this.panelSend.Controls.Add(this.chkReceiveHex);
+            this.panelSend.Controls.Add(this.lblCount);
+            this.panelSend.Controls.Add(this.txtSend);
+            this.panelSend.Controls.Add(this.chkSendHex);
+            this.panelSend.Controls.Add(this.btnSend);
+            this.panelSend.Controls.Add(this.btnSendFile);
+            this.panelSend.Controls.Add(this.btnPause);
+            this.panelSend.Controls.Add(this.chkAuto);
+            this.panelSend.Controls.Add(this.txtInterval);
+            this.panelSend.Controls.Add(this.lblMs);
+            this.panelSend.Controls.Add(this.chkRepeat);
+            this.panelSend.Dock = DockStyle.Bottom;
+            this.panelSend.Location = new Point(0, 226);
+            this.panelSend.Name = "panelSend";
+            this.panelSend.Size = new Size(560, 140);
+            this.panelSend.TabIndex = 1;
             // 
             // autoTimer
             // 
@@ -193,20 +215,12 @@ namespace TCPUDP
             this.AutoScaleMode = AutoScaleMode.Font;
             this.ClientSize = new Size(560, 366);
             this.Controls.Add(this.txtReceive);
-            this.Controls.Add(this.chkReceiveHex);
-            this.Controls.Add(this.lblCount);
-            this.Controls.Add(this.txtSend);
-            this.Controls.Add(this.chkSendHex);
-            this.Controls.Add(this.btnSend);
-            this.Controls.Add(this.btnSendFile);
-            this.Controls.Add(this.btnPause);
-            this.Controls.Add(this.chkAuto);
-            this.Controls.Add(this.txtInterval);
-            this.Controls.Add(this.lblMs);
-            this.Controls.Add(this.chkRepeat);
+            this.Controls.Add(this.panelSend);
             this.HideOnClose = true;
             this.Name = "DummyMain";
             this.ShowHint = DockState.Document;
+            this.panelSend.ResumeLayout(false);
+            this.panelSend.PerformLayout();
             this.ResumeLayout(false);
             this.PerformLayout();
         }

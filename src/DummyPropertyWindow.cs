@@ -56,7 +56,7 @@ namespace TCPUDP
             // 
             this.lblName.Location = new Point(4, 9);
             this.lblName.Name = "lblName";
-            this.lblName.Size = new Size(60, 12);
+            this.lblName.Size = new Size(60, 14);
             // 
             // txtName
             // 
@@ -79,7 +79,7 @@ namespace TCPUDP
             // 
             this.lblType.Location = new Point(4, 36);
             this.lblType.Name = "lblType";
-            this.lblType.Size = new Size(60, 12);
+            this.lblType.Size = new Size(60, 14);
             // 
             // txtType
             // 
@@ -93,7 +93,7 @@ namespace TCPUDP
             // 
             this.lblMode.Location = new Point(4, 63);
             this.lblMode.Name = "lblMode";
-            this.lblMode.Size = new Size(60, 12);
+            this.lblMode.Size = new Size(60, 14);
             // 
             // txtMode
             // 
@@ -107,7 +107,7 @@ namespace TCPUDP
             // 
             this.lblLocal.Location = new Point(4, 90);
             this.lblLocal.Name = "lblLocal";
-            this.lblLocal.Size = new Size(60, 12);
+            this.lblLocal.Size = new Size(60, 14);
             // 
             // txtLocal
             // 
@@ -121,7 +121,7 @@ namespace TCPUDP
             // 
             this.lblRemote.Location = new Point(4, 117);
             this.lblRemote.Name = "lblRemote";
-            this.lblRemote.Size = new Size(60, 12);
+            this.lblRemote.Size = new Size(60, 14);
             // 
             // txtRemote
             // 
@@ -135,7 +135,7 @@ namespace TCPUDP
             // 
             this.lblState.Location = new Point(4, 144);
             this.lblState.Name = "lblState";
-            this.lblState.Size = new Size(60, 12);
+            this.lblState.Size = new Size(60, 14);
             // 
             // txtState
             // 

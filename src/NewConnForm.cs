@@ -57,7 +57,7 @@ namespace TCPUDP
             // 
             this.lblType.Location = new Point(12, 15);
             this.lblType.Name = "lblType";
-            this.lblType.Size = new Size(80, 12);
+            this.lblType.Size = new Size(80, 14);
             // 
             // cmbType
             // 
@@ -76,7 +76,7 @@ namespace TCPUDP
             // 
             this.lblIP.Location = new Point(12, 42);
             this.lblIP.Name = "lblIP";
-            this.lblIP.Size = new Size(80, 12);
+            this.lblIP.Size = new Size(80, 14);
             // 
             // txtIP
             // 
@@ -90,7 +90,7 @@ namespace TCPUDP
             // 
             this.lblPort.Location = new Point(12, 69);
             this.lblPort.Name = "lblPort";
-            this.lblPort.Size = new Size(80, 12);
+            this.lblPort.Size = new Size(80, 14);
             // 
             // txtPort
             // 
@@ -103,7 +103,7 @@ namespace TCPUDP
             // 
             this.lblLocalPort.Location = new Point(12, 96);
             this.lblLocalPort.Name = "lblLocalPort";
-            this.lblLocalPort.Size = new Size(80, 12);
+            this.lblLocalPort.Size = new Size(80, 14);
             // 
             // txtLocalPort
             // 
@@ -117,7 +117,7 @@ namespace TCPUDP
             // 
             this.lblGroup.Location = new Point(12, 123);
             this.lblGroup.Name = "lblGroup";
-            this.lblGroup.Size = new Size(80, 12);
+            this.lblGroup.Size = new Size(80, 14);
             // 
             // txtGroup
             // 
