@@ -483,6 +483,11 @@ namespace TCPUDP
         /// </summary>
         private void sendStop(int sendSize, bool isOver)
         {
+            if (this.IsDisposed)
+            {
+                // The window was closed while a send was still under way.
+                return;
+            }
             if (this.InvokeRequired)
             {
                 this.Invoke(new SendStopDel(sendStop), sendSize, isOver);

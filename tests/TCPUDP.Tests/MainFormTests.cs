@@ -50,8 +50,11 @@ namespace TCPUDP.Tests
             Program.RETRYTIMEOUT = 9;
             Program.ISEVERYONE = false;
             Program.cultureInfo = new CultureInfo("zh-CHT");
+            int port = FreePort();
+            StartServer(MyconnType.TCP, port);
             form.m_Exit_Click(null, null);
             Assert.True(form.IsDisposed);
+            Assert.Throws<System.Net.Sockets.SocketException>(() => new System.Net.Sockets.TcpClient("127.0.0.1", port));
             Program.BUFFER_SIZE = 0;
             Program.ISRETRY = false;
             Program.LoadSettings();

@@ -43,8 +43,12 @@ namespace TCPUDP.Tests
             NetworkStream s = peer.AcceptTcpClient().GetStream();
             string path = TempFile(Program.BUFFER_SIZE * 5 + 17);
             c.DocForm.SendFile(path);
+            Call(c.DocForm, "btnPause_Click", null, null);
             Assert.Equal("Stop", Get<Button>(c.DocForm, "btnSendFile").Text);
-            Assert.Equal(File.ReadAllBytes(path), ReadBytes(s, Program.BUFFER_SIZE * 5 + 17));
+            Assert.Equal("Resume", Get<Button>(c.DocForm, "btnPause").Text);
+            Assert.InRange(ReadBytes(s, Program.BUFFER_SIZE * 5 + 17, 700).Length, 1, Program.BUFFER_SIZE * 2);
+            Call(c.DocForm, "btnPause_Click", null, null);
+            Assert.Equal(File.ReadAllBytes(path).Skip(Program.BUFFER_SIZE).ToArray(), ReadBytes(s, Program.BUFFER_SIZE * 4 + 17));
             Assert.True(WaitFor(() => !c.DocForm.isSendFileButtonClick));
             Assert.Equal("Send File", Get<Button>(c.DocForm, "btnSendFile").Text);
             File.Delete(path);

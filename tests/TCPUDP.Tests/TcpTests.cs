@@ -38,6 +38,22 @@ namespace TCPUDP.Tests
         }
 
         [Fact]
+        public void DeleteServerStopsItAndRemovesItsNode()
+        {
+            int port = FreePort();
+            MyConnection server = StartServer(MyconnType.TCP, port);
+            TcpClient a = new TcpClient("127.0.0.1", port);
+            Assert.True(WaitFor(() => Program.ServerClients.Count == 1));
+            Select(server);
+            form.m_DelServer_Click(null, null);
+            Assert.Empty(Program.Servers);
+            Assert.Empty(Program.ServerClients);
+            Assert.Empty(Tree.Nodes[1].Nodes);
+            Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", port));
+            Assert.Equal(0, a.GetStream().Read(new byte[1], 0, 1));
+        }
+
+        [Fact]
         public void ClientSendsHexAndShowsTheReply()
         {
             int port = FreePort();

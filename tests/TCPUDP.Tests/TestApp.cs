@@ -62,6 +62,7 @@ namespace TCPUDP.Tests
             Pump(100);
             form.Dispose();
             closer.Dispose();
+            Directory.Delete(Program.PATH, true);
             Assert.Empty(shown);
         }
 
