@@ -1,7 +1,8 @@
 // Stand-in: a plain DockPanelSuite theme. DockPanelSuite 3.1.1 refuses to show any DockContent
 // without DockPanel.Theme, and no theme package is served here, so this small theme, written
 // from the package's public API, sets the factories that ThemeBase.ApplyTo requires. It draws no
-// tabs or captions of its own; the drag-time indicators are left out (null).
+// tabs or captions: a document pane shows only its active window's title and a close mark. The
+// drag-time indicators are left out (null).
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
@@ -51,10 +52,32 @@ namespace TCPUDP
             public DockPanel.DockDragHandler.DockIndicator CreateDockIndicator(DockPanel.DockDragHandler dockDragHandler) { return null; }
         }
 
+        /// <summary>
+        /// A document pane shows its active window's title and a close mark at the right, which
+        /// closes it as a tab's close button does; other panes have no strip.
+        /// </summary>
         private class Strip : DockPaneStripBase
         {
             public Strip(DockPane pane) : base(pane) { }
-            protected override int MeasureHeight() { return 0; }
+            protected override int MeasureHeight() { return DockPane.DockState == DockState.Document ? 18 : 0; }
+            protected override void OnRefreshChanges() { Invalidate(); }
+            protected override void OnPaint(PaintEventArgs e)
+            {
+                base.OnPaint(e);
+                if (DockPane.ActiveContent != null)
+                {
+                    TextRenderer.DrawText(e.Graphics, DockPane.ActiveContent.DockHandler.TabText, Font, ClientRectangle, ForeColor, TextFormatFlags.VerticalCenter);
+                    TextRenderer.DrawText(e.Graphics, "X", Font, ClientRectangle, ForeColor, TextFormatFlags.VerticalCenter | TextFormatFlags.Right);
+                }
+            }
+            protected override void OnMouseUp(MouseEventArgs e)
+            {
+                base.OnMouseUp(e);
+                if (e.Button == MouseButtons.Left && e.X > Width - 16 && DockPane.ActiveContent != null)
+                {
+                    DockPane.CloseActiveContent();
+                }
+            }
             protected override void EnsureTabVisible(IDockContent content) { }
             protected override int HitTest(Point point) { return -1; }
             public override GraphicsPath GetOutline(int index) { return new GraphicsPath(); }

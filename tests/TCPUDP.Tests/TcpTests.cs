@@ -167,7 +167,7 @@ namespace TCPUDP.Tests
         {
             MyConnection s = NewConnForm.CreateConn(ModeState.Server, MyconnType.TCP, "127.0.0.1", "80", "", "");
             MyConnection c = NewConnForm.CreateConn(ModeState.Client, MyconnType.TCP, "127.0.0.1", "80", "0", "");
-            c.DocForm.Hide();
+            c.DocForm.Pane.CloseActiveContent();
             Assert.True(c.DocForm.IsHidden);
             Select(s);
             Assert.True(Get<ToolStripMenuItem>(form, "m_StartServer").Enabled);
