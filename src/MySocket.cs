@@ -1047,7 +1047,7 @@ namespace TCPUDP
                     }
                     catch (SocketException e)
                     {
-                        Log.WriteError(DateTime.Now.ToString("HH:mm:ss") + "-------ConnectServer Error :" + e.Message + " Local:" + Program.GetRemoteName(this) + " Remote:" + Program.GetRemoteName(this));
+                        Log.WriteError(DateTime.Now.ToString("HH:mm:ss") + "-------ConnectServer Error :" + e.Message + " Local:" + Program.GetLocalName(this) + " Remote:" + Program.GetRemoteName(this));
                         if (ChangeStateMethod != null)
                         {
                             ChangeStateMethod(WorkTypeState.Error);
@@ -1087,7 +1087,7 @@ namespace TCPUDP
             }
             catch (SocketException e)
             {
-                Log.WriteError(DateTime.Now.ToString("HH:mm:ss") + "-------ConnectServer Error :" + e.Message + " Local: Local:" + Program.GetRemoteName(this) + " Remote:" + Program.GetRemoteName(this));
+                Log.WriteError(DateTime.Now.ToString("HH:mm:ss") + "-------ConnectServer Error :" + e.Message + " Local:" + Program.GetLocalName(this) + " Remote:" + Program.GetRemoteName(this));
                 close(workSocket);
                 if (ChangeStateMethod != null)
                 {
@@ -1119,7 +1119,7 @@ namespace TCPUDP
                 }
                 catch (SocketException e)
                 {
-                    Log.WriteError(DateTime.Now.ToString("HH:mm:ss") + "-------DisConnectServer Error :" + e.Message + " Local:" + Program.GetRemoteName(this) + " Remote:" + Program.GetRemoteName(this));
+                    Log.WriteError(DateTime.Now.ToString("HH:mm:ss") + "-------DisConnectServer Error :" + e.Message + " Local:" + Program.GetLocalName(this) + " Remote:" + Program.GetRemoteName(this));
                     if (ChangeStateMethod != null)
                     {
                         ChangeStateMethod(WorkTypeState.Error);

@@ -96,9 +96,12 @@ namespace TCPUDP.Tests
         [Fact]
         public void RefusedConnectionShowsTheErrorIcon()
         {
-            MyConnection c = Connect(FreePort());
+            int port = FreePort();
+            MyConnection c = Connect(port);
             Assert.True(WaitFor(() => c.WorkType == WorkTypeState.Error && Tree.Nodes[0].Nodes[0].ImageIndex == 3));
             Assert.False(Get<Button>(c.DocForm, "btnSend").Enabled);
+            string errors = System.IO.File.ReadAllText(System.IO.Path.Combine(Program.PATH, "Log", System.DateTime.Now.ToString("yyyyMMdd") + "Error.txt"));
+            Assert.Contains("ConnectServer Error :Connection refused Local:0.0.0.0:0 Remote:127.0.0.1:" + port, errors);
         }
 
         [Fact]
