@@ -279,6 +279,14 @@ namespace TCPUDP
                     countFormat = "Sent: {0} bytes  Received: {1} bytes";
                     break;
             }
+            showCounts();
+        }
+
+        /// <summary>
+        /// 显示已发送和已接收的字节数
+        /// </summary>
+        private void showCounts()
+        {
             lblCount.Text = string.Format(countFormat, sentBytes, receivedBytes);
         }
 
@@ -319,7 +327,7 @@ namespace TCPUDP
                 : Encoding.Default.GetString(data, 0, length);
             txtReceive.AppendText(from == null ? text : from + ": " + text + Environment.NewLine);
             receivedBytes += length;
-            lblCount.Text = string.Format(countFormat, sentBytes, receivedBytes);
+            showCounts();
         }
 
         private delegate void BoolDel(bool value);
@@ -494,7 +502,7 @@ namespace TCPUDP
                 return;
             }
             sentBytes += sendSize;
-            lblCount.Text = string.Format(countFormat, sentBytes, receivedBytes);
+            showCounts();
             if (isOver)
             {
                 if (sendFile != null)
