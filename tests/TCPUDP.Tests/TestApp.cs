@@ -39,7 +39,7 @@ namespace TCPUDP.Tests
             closer.Interval = 50;
             closer.Tick += delegate
             {
-                foreach (Form f in Application.OpenForms.Cast().ToArray())
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
                 {
                     if (f.GetType().Name == "MessageBoxForm")
                     {
@@ -184,17 +184,6 @@ namespace TCPUDP.Tests
                 return got.Length >= count;
             }, ms);
             return got.ToArray();
-        }
-    }
-
-    internal static class FormsExtensions
-    {
-        internal static IEnumerable<Form> Cast(this FormCollection forms)
-        {
-            foreach (Form f in forms)
-            {
-                yield return f;
-            }
         }
     }
 }
