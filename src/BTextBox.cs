@@ -44,6 +44,12 @@ namespace TCPUDP {
                     // must be set before resetText is called, because resetText does nothing
                     // outside hex mode.
                     if (this.checkHex(value)) {
+                        if (value) {
+                            // Text that checkHex accepts may hold the separators already: they
+                            // are dropped first, as checkHex drops them, so that resetText reads
+                            // bare digits.
+                            this.Text = this.Text.Replace(separatorE + separatorS, "").Replace(separatorS, "");
+                        }
                         isHex = value;
                     }
                     else {
@@ -53,7 +59,7 @@ namespace TCPUDP {
                         //16进制时切换成英文输入状态
                         this.ImeMode = System.Windows.Forms.ImeMode.Off;
                         // Passing false makes resetText read the whole text as bare digits, so
-                        // "0A" becomes "0x0A" with the default separators.
+                        // "0A" and "0x0A" become "0x0A" with the default separators.
                         this.resetText(false);
                     }
                     else {
@@ -76,7 +82,8 @@ namespace TCPUDP {
                 // rules, and the old separator is then replaced throughout the text.
                 if (this.checkSeparator(value, separatorE)) {
                     if (isHex) {
-                        this.Text = this.Text.Replace(separatorS, value);
+                        // lastText is set first, so resetText leaves the new text as it is.
+                        this.Text = this.lastText = this.Text.Replace(separatorS, value);
                     }
                     separatorS = value;
                     return;
@@ -96,7 +103,8 @@ namespace TCPUDP {
             set {
                 if (this.checkSeparator(value, separatorS)) {
                     if (isHex) {
-                        this.Text = this.Text.Replace(separatorE, value);
+                        // lastText is set first, so resetText leaves the new text as it is.
+                        this.Text = this.lastText = this.Text.Replace(separatorE, value);
                     }
                     separatorE = value;
                     return;
@@ -320,7 +328,7 @@ namespace TCPUDP {
 
                 byte validcount = 0;
                 // offset starts at the digit count before the caret and grows by the length of
-                // each separator appended.
+                // each separator appended before it.
                 int offset = FrontStr.Length;
                 // Digits are regrouped in pairs, each pair prefixed by separatorS, with separatorE
                 // before every pair after the first. For example, typing "5" at the end of
@@ -355,12 +363,15 @@ namespace TCPUDP {
                         if (validcount == CHARTEXTLEN) {
                             temp.Append(separatorE);
                             validcount = 0;
-                            offset += separatorE.Length;
                         }
                         if (validcount == 0) {
+                            // Separators after the caret leave it where it is, but for the
+                            // first byte's prefix when no digit stands before the caret.
+                            if (temp.Length == 0) {
+                                offset += separatorS.Length;
+                            }
                             temp.Append(separatorS);
                             validcount = 0;
-                            offset += separatorS.Length;
                         }
                         temp.Append(charactor);
                         validcount++;

@@ -29,6 +29,22 @@ namespace TCPUDP.Tests
             Assert.Equal(new byte[] { 0x0A, 0x42, 0x04 }, box.GetData());
             box.AppendText("z");
             Assert.Equal("0x0A,0x42,0x4", box.Text);
+            box.SelectionStart = 3;
+            box.SelectedText = "5";
+            Assert.Equal("0x05,0xA4,0x24", box.Text);
+            Assert.Equal(4, box.SelectionStart);
+            box.SelectedText = "6";
+            Assert.Equal("0x05,0x6A,0x42,0x4", box.Text);
+        }
+
+        [Fact]
+        public void TextAlreadyInHexFormStaysWhenHexModeIsSwitchedOn()
+        {
+            BTextBox box = new BTextBox();
+            box.Text = "0x41,0x42";
+            box.IsHex = true;
+            Assert.Equal("0x41,0x42", box.Text);
+            Assert.Equal(new byte[] { 0x41, 0x42 }, box.GetData());
         }
 
         [Fact]
@@ -45,6 +61,9 @@ namespace TCPUDP.Tests
             Assert.Throws<Exception>(() => box.SeparatorS = "ab");
             Assert.Throws<Exception>(() => box.SeparatorS = ";;");
             Assert.Throws<Exception>(() => box.SeparatorE = "");
+            box.SeparatorE = ",";
+            Assert.Equal("$41,$42", box.Text);
+            Assert.Equal(new byte[] { 0x41, 0x42 }, box.GetData());
         }
     }
 }
