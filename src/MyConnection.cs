@@ -95,8 +95,13 @@ namespace TCPUDP
         private void udpListenCallBack(byte[] data, int length, System.Net.EndPoint s)
         {
             MyConnection conn = Program.AddServerClient(this, s);
-            // When one window is shared by all clients, the sender's address and port are left out
-            // of the shown data.
+            if ((conn == null) || (conn.DocForm == null) || conn.DocForm.IsDisposed)
+            {
+                // As for TCP, a datagram for a client without an open window is not shown.
+                return;
+            }
+            // When one window is shared by all senders (ISEVERYONE off), each datagram is shown
+            // with its sender's address and port.
             if (!Program.ISEVERYONE)
             {
                 System.Net.IPEndPoint ipe = (System.Net.IPEndPoint) s;
