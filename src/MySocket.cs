@@ -371,11 +371,17 @@ namespace TCPUDP
             catch (SocketException e)
             {
                 // For this one error code the loop re-arms the receive with the same state and
-                // does not close, log or report anything. Any other SocketException ends UDP
-                // reception for this socket.
+                // does not close, log or report anything; a socket closed meanwhile ends it. Any
+                // other SocketException ends UDP reception for this socket.
                 if (e.ErrorCode == 10054)
                 {
-                    s.BeginReceiveFrom(state.RevData, 0, state.Buffer_Size, SocketFlags.None, ref tempRemoteRevEP, Read_CallbackByUDP, state);
+                    try
+                    {
+                        s.BeginReceiveFrom(state.RevData, 0, state.Buffer_Size, SocketFlags.None, ref tempRemoteRevEP, Read_CallbackByUDP, state);
+                    }
+                    catch (ObjectDisposedException )
+                    {
+                    }
                 }
                 else
                 {
@@ -1048,6 +1054,7 @@ namespace TCPUDP
                     catch (SocketException e)
                     {
                         Log.WriteError(DateTime.Now.ToString("HH:mm:ss") + "-------ConnectServer Error :" + e.Message + " Local:" + Program.GetLocalName(this) + " Remote:" + Program.GetRemoteName(this));
+                        close(workSocket);
                         if (ChangeStateMethod != null)
                         {
                             ChangeStateMethod(WorkTypeState.Error);
