@@ -6,7 +6,7 @@ namespace TCPUDP.Tests
     public class BTextBoxTests
     {
         [Fact]
-        public void HexModeRefusesTextThatIsNotHex()
+        public void SwitchingHexOnRefusesTextThatIsNotHexAndKeepsHexText()
         {
             BTextBox box = new BTextBox();
             box.Text = "hello";
@@ -15,6 +15,10 @@ namespace TCPUDP.Tests
             Assert.Equal(new byte[] { 0x68, 0x65, 0x6C, 0x6C, 0x6F }, box.GetData());
             box.Text = "";
             Assert.Null(box.GetData());
+            box.Text = "0x41,0x42";
+            box.IsHex = true;
+            Assert.Equal("0x41,0x42", box.Text);
+            Assert.Equal(new byte[] { 0x41, 0x42 }, box.GetData());
         }
 
         [Fact]
@@ -35,16 +39,6 @@ namespace TCPUDP.Tests
             Assert.Equal(4, box.SelectionStart);
             box.SelectedText = "6";
             Assert.Equal("0x05,0x6A,0x42,0x4", box.Text);
-        }
-
-        [Fact]
-        public void TextAlreadyInHexFormStaysWhenHexModeIsSwitchedOn()
-        {
-            BTextBox box = new BTextBox();
-            box.Text = "0x41,0x42";
-            box.IsHex = true;
-            Assert.Equal("0x41,0x42", box.Text);
-            Assert.Equal(new byte[] { 0x41, 0x42 }, box.GetData());
         }
 
         [Fact]
