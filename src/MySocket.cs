@@ -373,7 +373,7 @@ namespace TCPUDP
                 // For this one error code the loop re-arms the receive with the same state and
                 // does not close, log or report anything; a socket closed meanwhile ends it. Any
                 // other SocketException ends UDP reception for this socket.
-                if (e.ErrorCode == 10054)
+                if (e.SocketErrorCode == SocketError.ConnectionReset)
                 {
                     try
                     {
@@ -666,7 +666,7 @@ namespace TCPUDP
             try
             {
                 Socket s = workSocket;
-                int fileLen = 0;
+                int dataLen = 0;
 
                 switch (s.ProtocolType)//根据套接字的使用协议分类发送数据
                 {
@@ -678,26 +678,26 @@ namespace TCPUDP
                         // callback then finds sentCount equal to the length and finishes.
                         if (sendStringStream.Length < state.Buffer_Size)
                         {
-                            fileLen = sendStringStream.Length;
+                            dataLen = sendStringStream.Length;
                         }
                         else
                         {
-                            fileLen = state.Buffer_Size;
+                            dataLen = state.Buffer_Size;
                         }
-                        s.BeginSend(sendStringStream, 0, fileLen, SocketFlags.None, sendStringCallbackByTCP, state);
+                        s.BeginSend(sendStringStream, 0, dataLen, SocketFlags.None, sendStringCallbackByTCP, state);
                         break;
                     case ProtocolType.Udp:
                         StateObject state2 = new StateObject();
                         state2.WorkSocket = s;
                         if (sendStringStream.Length < state2.Buffer_Size)
                         {
-                            fileLen = sendStringStream.Length;
+                            dataLen = sendStringStream.Length;
                         }
                         else
                         {
-                            fileLen = state2.Buffer_Size;
+                            dataLen = state2.Buffer_Size;
                         }
-                        s.BeginSendTo(sendStringStream, 0, fileLen, SocketFlags.None, remotePoint, sendStringCallbackByUDP, state2);
+                        s.BeginSendTo(sendStringStream, 0, dataLen, SocketFlags.None, remotePoint, sendStringCallbackByUDP, state2);
                         break;
                 }
             }
@@ -728,7 +728,7 @@ namespace TCPUDP
         /// 异步发送文件回调函数。
         /// </summary>
         /// <param name="ar"></param>
-        private void sendFileCallbackByTCP(System.IAsyncResult ar)
+        private void sendFileCallbackByTCP(IAsyncResult ar)
         {
             StateObject state = (StateObject)ar.AsyncState;
             Socket s = state.WorkSocket;
@@ -799,7 +799,7 @@ namespace TCPUDP
         /// 异步发送文件回调函数。
         /// </summary>
         /// <param name="ar"></param>
-        private void sendFileCallbackByUDP(System.IAsyncResult ar)
+        private void sendFileCallbackByUDP(IAsyncResult ar)
         {
             StateObject state = (StateObject)ar.AsyncState;
             Socket s = state.WorkSocket;
@@ -1030,7 +1030,7 @@ namespace TCPUDP
                                     // This option is set only when IsBsdUrgent is true.
                                     // StartServer clears the flag for UDP before calling
                                     // ConnectServer.
-                                    workSocket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.AcceptConnection, true);
+                                    workSocket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.BsdUrgent, true);
                                 }
                                 // The socket itself is passed as state so that Connect_Callback
                                 // completes the same socket even if workSocket has since been
