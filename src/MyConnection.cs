@@ -1,8 +1,8 @@
+using System.Net;
+using System.Net.Sockets;
+
 namespace TCPUDP
 {
-    using System.Net;
-    using System.Net.Sockets;
-
     /// <summary>
     /// Connection object that routes its socket events to the UI: state changes go to the worker
     /// panel, accepted clients and received datagrams go to a document window.
@@ -18,12 +18,12 @@ namespace TCPUDP
         {
             // The delegates are wired in the constructor so the base socket can report events as
             // soon as it starts.
-            base.ChangeStateMethod = new ChangeStateDel(this.changeState);
-            base.tcpListenCallBackDelMethod = new TCPListenCallBackDel(this.tcpListenCallBack);
-            base.udpListenCallBackDelMethod = new UDPListenCallBackDel(this.udpListenCallBack);
+            ChangeStateMethod = new ChangeStateDel(this.changeState);
+            tcpListenCallBackDelMethod = new TCPListenCallBackDel(this.tcpListenCallBack);
+            udpListenCallBackDelMethod = new UDPListenCallBackDel(this.udpListenCallBack);
         }
 
-        private void changeState(TCPUDP.WorkTypeState state)
+        private void changeState(WorkTypeState state)
         {
             Program.form1.m_workerWindow.ChangeState(this, state);
         }
@@ -76,9 +76,9 @@ namespace TCPUDP
             }
         }
 
-        private void tcpListenCallBack(object o, System.Net.Sockets.Socket s)
+        private void tcpListenCallBack(object o, Socket s)
         {
-            MyConnection server = (MyConnection) o;
+            MyConnection server = (MyConnection)o;
             // The accepted socket becomes a client connection of the listening server passed in as
             // o.
             MyConnection conn = Program.AddServerClient(server, s);
@@ -92,9 +92,9 @@ namespace TCPUDP
             }
         }
 
-        private void udpListenCallBack(byte[] data, int length, System.Net.EndPoint s)
+        private void udpListenCallBack(byte[] data, int length, EndPoint ep)
         {
-            MyConnection conn = Program.AddServerClient(this, s);
+            MyConnection conn = Program.AddServerClient(this, ep);
             if ((conn == null) || (conn.DocForm == null) || conn.DocForm.IsDisposed)
             {
                 // As for TCP, a datagram for a client without an open window is not shown.
@@ -104,7 +104,7 @@ namespace TCPUDP
             // with its sender's address and port.
             if (!Program.ISEVERYONE)
             {
-                System.Net.IPEndPoint ipe = (System.Net.IPEndPoint) s;
+                IPEndPoint ipe = (IPEndPoint)ep;
                 conn.docForm.receiveData(data, length, ipe.Address.ToString() + ":" + ipe.Port);
             }
             else

@@ -32,7 +32,7 @@ namespace TCPUDP
         /// </summary>
         internal TCPListenCallBackDel tcpListenCallBackDelMethod;
 
-        internal delegate void UDPListenCallBackDel(byte[] data, int length, EndPoint s);
+        internal delegate void UDPListenCallBackDel(byte[] data, int length, EndPoint ep);
         internal UDPListenCallBackDel udpListenCallBackDelMethod;
 
         /// <summary>
