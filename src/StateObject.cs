@@ -9,11 +9,11 @@ namespace TCPUDP {
         /// <summary>
         /// 使用的套接字
         /// </summary>
-        private Socket s;
+        private Socket workSocket;
         /// <summary>
         /// 发送或接收的数据
         /// </summary>
-        private Byte[] b;
+        private Byte[] revData;
         /// <summary>
         /// 发送或接收数据的大小
         /// </summary>
@@ -38,10 +38,10 @@ namespace TCPUDP {
         /// </summary>
         internal Socket WorkSocket {
             get {
-                return s;
+                return workSocket;
             }
             set {
-                s = value;
+                workSocket = value;
             }
         }
 
@@ -52,13 +52,13 @@ namespace TCPUDP {
             get {
                 // Changing Buffer_Size does not resize an existing buffer. A buffer of the new
                 // size is made only after RevData has been set to null.
-                if (b == null) {
-                    b = new Byte[Buffer_Size];
+                if (revData == null) {
+                    revData = new Byte[Buffer_Size];
                 }
-                return b;
+                return revData;
             }
             set {
-                b = value;
+                revData = value;
             }
         }
 
@@ -66,7 +66,7 @@ namespace TCPUDP {
         /// 新建一个状态对象，根据BUFFER_SIZE设置发送或接收数据的大小
         /// </summary>
         internal StateObject() {
-            b = new Byte[Buffer_Size];
+            revData = new Byte[Buffer_Size];
         }
     }
 }
