@@ -33,8 +33,8 @@ namespace TCPUDP {
             StreamWriter sw = null;
             try {
                 string path = Program.PATH + @"\Log";
-                if (!System.IO.Directory.Exists(path)) {
-                    System.IO.Directory.CreateDirectory(path);
+                if (!Directory.Exists(path)) {
+                    Directory.CreateDirectory(path);
                 }
                 // There is one file per day and type, named by the local date as yyyyMMdd followed
                 // by "Log" or "Error" and ".txt", in a Log folder under Program.PATH.

@@ -86,10 +86,10 @@ namespace TCPUDP {
                         }
                     }
                     //新的数据
-                    DataRow row2 = ds.Tables[0].NewRow();
-                    row2["types"] = types;
-                    row2["values"] = values;
-                    ds.Tables[0].Rows.Add(row2);
+                    DataRow newRow = ds.Tables[0].NewRow();
+                    newRow["types"] = types;
+                    newRow["values"] = values;
+                    ds.Tables[0].Rows.Add(newRow);
                 }
             }
             catch {
