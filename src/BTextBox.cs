@@ -38,8 +38,7 @@ namespace TCPUDP {
         public bool IsHex {
             get { return isHex; }
             set {
-                bool oldIsHex = isHex;
-                if (oldIsHex != value) {
+                if (isHex != value) {
                     // Switching hex mode on throws unless checkHex accepts the current text. isHex
                     // must be set before resetText is called, because resetText does nothing
                     // outside hex mode.
@@ -302,26 +301,26 @@ namespace TCPUDP {
             // lastText holds the last formatted text. The assignments to Text below raise
             // TextChanged again, and equality makes that nested call return without reformatting.
             if (isHex && this.lastText != this.Text) {
-                int selLen = this.SelectionStart;
+                int selStart = this.SelectionStart;
                 string FrontStr, BackStr;
                 if (oldIsHex) { //先前是16进制，从16进制转换过来，解析前后的文本
                     // Removing every separatorE + separatorS leaves one leading separatorS
                     // followed by bare digits, and that prefix is then stripped.
-                    FrontStr = this.Text.Substring(0, selLen).Replace(separatorE + separatorS, "");
+                    FrontStr = this.Text.Substring(0, selStart).Replace(separatorE + separatorS, "");
                     if(this.lastText.Length != 0)
 	                    if (FrontStr.IndexOf(separatorS) != 0) {//不是先前的16进制，不允许切换
                             this.Text = this.lastText;
-                            this.SelectionStart = selLen;
+                            this.SelectionStart = selStart;
                             return false;
                         }
                         else {
                             FrontStr = FrontStr.Substring(separatorS.Length);
                         }
-                    BackStr = this.Text.Substring(selLen).Replace(separatorE + separatorS, "");
+                    BackStr = this.Text.Substring(selStart).Replace(separatorE + separatorS, "");
                 }
                 else {//不是16进制，直接解析前后文本
-                    FrontStr = this.Text.Substring(0, selLen);
-                    BackStr = this.Text.Substring(selLen);
+                    FrontStr = this.Text.Substring(0, selStart);
+                    BackStr = this.Text.Substring(selStart);
                 }
                 //完整的文本=FrontStr+变换为16进制的光标所在字符+BackStr
                 StringBuilder temp = new StringBuilder(((FrontStr.Length + BackStr.Length)/2 + 1) * (CHARTEXTLEN + separatorE.Length + separatorS.Length));
@@ -343,7 +342,6 @@ namespace TCPUDP {
                         }
                         if (validcount == 0) {
                             temp.Append(separatorS);
-                            validcount = 0;
                             offset += separatorS.Length;
                         }
                         temp.Append(charactor);
@@ -353,7 +351,7 @@ namespace TCPUDP {
                         // A non-hex character restores the previous text and caret and reports
                         // failure.
                         this.Text = this.lastText;
-                        this.SelectionStart = selLen;
+                        this.SelectionStart = selStart;
                         return false;
                     }
                 }
@@ -371,14 +369,13 @@ namespace TCPUDP {
                                 offset += separatorS.Length;
                             }
                             temp.Append(separatorS);
-                            validcount = 0;
                         }
                         temp.Append(charactor);
                         validcount++;
                     }
                     else {
                         this.Text = this.lastText;
-                        this.SelectionStart = selLen;
+                        this.SelectionStart = selStart;
                         return false;
                     }
                 }
