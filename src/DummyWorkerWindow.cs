@@ -433,7 +433,7 @@ namespace TCPUDP
                     Program.form1.ActiveMain = m.DocForm;
                 }
                 oldSelected = m;
-                Program.form1.m_proFrom.LoadMyConn(m);
+                Program.form1.m_propertyWindow.LoadMyConn(m);
                 Program.form1.ChangeMenu(m);
             }
             if (m != null)
@@ -705,10 +705,10 @@ namespace TCPUDP
             }
             // Runs after every change, so the property panel and menu always follow whatever is
             // selected now. That may be nothing after a delete.
-            MyConnection main = SelectedMyConn;
+            MyConnection selected = SelectedMyConn;
             
-            Program.form1.m_proFrom.LoadMyConn(main);
-            Program.form1.ChangeMenu(main);
+            Program.form1.m_propertyWindow.LoadMyConn(selected);
+            Program.form1.ChangeMenu(selected);
         }
         private delegate void refreshWConn(MyConnection m, RefreshType refreshType);
         /// <summary>

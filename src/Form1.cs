@@ -16,7 +16,7 @@ namespace TCPUDP
         private System.ComponentModel.IContainer components = null;
         internal DockPanel dockPanel;
         internal DummyWorkerWindow m_workerWindow;
-        internal DummyPropertyWindow m_proFrom;
+        internal DummyPropertyWindow m_propertyWindow;
         private MenuStrip menuStrip1;
         private ToolStripMenuItem m_Conn;
         private ToolStripMenuItem m_NewClient;
@@ -256,9 +256,9 @@ namespace TCPUDP
         {
             InitializeComponent();
             m_workerWindow = new DummyWorkerWindow();
-            m_proFrom = new DummyPropertyWindow();
+            m_propertyWindow = new DummyPropertyWindow();
             m_workerWindow.Show(dockPanel);
-            m_proFrom.Show(m_workerWindow.Pane, DockAlignment.Bottom, 0.4);
+            m_propertyWindow.Show(m_workerWindow.Pane, DockAlignment.Bottom, 0.4);
             RefreshLanguage();
         }
 
@@ -494,7 +494,7 @@ namespace TCPUDP
             Program.cultureInfo = new CultureInfo((string)((ToolStripItem)sender).Tag);
             RefreshLanguage();
             m_workerWindow.RefreshLanguage();
-            m_proFrom.RefreshLanguage();
+            m_propertyWindow.RefreshLanguage();
             foreach (IDockContent content in dockPanel.Contents)
             {
                 if (content is DummyMain)

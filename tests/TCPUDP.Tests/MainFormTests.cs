@@ -17,7 +17,7 @@ namespace TCPUDP.Tests
         public void MainFormShowsTheTreeThePanelAndTheMenus()
         {
             Assert.True(form.m_workerWindow.Visible);
-            Assert.True(form.m_proFrom.Visible);
+            Assert.True(form.m_propertyWindow.Visible);
             Assert.Equal(new[] { "Client", "Server" }, Tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
             Assert.Equal("Create &Client", Menu("m_NewClient").Text);
             Assert.Equal(15, Menu("m_Conn").DropDownItems.Count);
@@ -32,7 +32,7 @@ namespace TCPUDP.Tests
             Assert.Equal("zh-CHS", Program.cultureInfo.Name);
             Assert.Equal("客户端模式", Tree.Nodes[0].Text);
             Assert.Equal("创建连接(&C)", Menu("m_NewClient").Text);
-            Assert.Equal("属性", form.m_proFrom.Text);
+            Assert.Equal("属性", form.m_propertyWindow.Text);
             Assert.Equal("发送", Get<Button>(c.DocForm, "btnSend").Text);
             Menu("m_Cht").PerformClick();
             Assert.Equal("用戶端模式", Tree.Nodes[0].Text);

@@ -154,11 +154,11 @@ namespace TCPUDP.Tests
             MyConnection a = NewConnForm.CreateConn(ModeState.Client, MyconnType.TCP, "127.0.0.1", "80", "0", "");
             MyConnection b = NewConnForm.CreateConn(ModeState.Client, MyconnType.TCP, "127.0.0.1", "81", "0", "");
             Select(a);
-            Assert.Equal(a.Name, Get<TextBox>(form.m_proFrom, "txtName").Text);
-            Get<TextBox>(form.m_proFrom, "txtName").Text = b.Name;
-            Assert.Equal(new[] { "The name is empty or already in the list!" }, Messages(() => Call(form.m_proFrom, "btnRename_Click", null, null)));
-            Get<TextBox>(form.m_proFrom, "txtName").Text = "web";
-            Call(form.m_proFrom, "btnRename_Click", null, null);
+            Assert.Equal(a.Name, Get<TextBox>(form.m_propertyWindow, "txtName").Text);
+            Get<TextBox>(form.m_propertyWindow, "txtName").Text = b.Name;
+            Assert.Equal(new[] { "The name is empty or already in the list!" }, Messages(() => Call(form.m_propertyWindow, "btnRename_Click", null, null)));
+            Get<TextBox>(form.m_propertyWindow, "txtName").Text = "web";
+            Call(form.m_propertyWindow, "btnRename_Click", null, null);
             Assert.Equal("web", a.Name);
             Assert.Equal("web", Tree.Nodes[0].Nodes[0].Text);
             Assert.Equal("web", a.DocForm.TabText);
@@ -175,13 +175,13 @@ namespace TCPUDP.Tests
             Select(s);
             Assert.True(Get<ToolStripMenuItem>(form, "m_StartServer").Enabled);
             Assert.False(Get<ToolStripMenuItem>(form, "m_Connect").Enabled);
-            Assert.Equal("TCP 127.0.0.1:80", Get<TextBox>(form.m_proFrom, "txtLocal").Text.Insert(0, "TCP "));
+            Assert.Equal("TCP 127.0.0.1:80", Get<TextBox>(form.m_propertyWindow, "txtLocal").Text.Insert(0, "TCP "));
             Select(c);
             Assert.False(c.DocForm.IsHidden);
             Assert.Same(c.DocForm, form.ActiveMain);
             Assert.False(Get<ToolStripMenuItem>(form, "m_StartServer").Enabled);
             Assert.True(Get<ToolStripMenuItem>(form, "m_Connect").Enabled);
-            Assert.Equal("Client", Get<TextBox>(form.m_proFrom, "txtMode").Text);
+            Assert.Equal("Client", Get<TextBox>(form.m_propertyWindow, "txtMode").Text);
         }
     }
 }
