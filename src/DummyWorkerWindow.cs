@@ -531,7 +531,7 @@ namespace TCPUDP
                                 serverTreeNode.Nodes.Add(serverNode);
                                 break;
                             case ModeState.ServerClient:
-                                TreeNode clientNode = new TreeNode(m.Name, 4, 4);
+                                TreeNode serverClientNode = new TreeNode(m.Name, 4, 4);
                                 // An accepted client is placed under the first server node whose
                                 // text equals its server's name.
                                 for (int i = 0; i < serverTreeNode.Nodes.Count; i++)
@@ -539,7 +539,7 @@ namespace TCPUDP
                                     TreeNode t = serverTreeNode.Nodes[i];
                                     if (t.Text == m.ServerConn.Name)
                                     {
-                                        t.Nodes.Add(clientNode);
+                                        t.Nodes.Add(serverClientNode);
                                         break;
                                     }
                                 }
@@ -550,8 +550,8 @@ namespace TCPUDP
                                 }
                                 break;
                             case ModeState.Client:
-                                TreeNode clientNode1 = new TreeNode(m.Name, 2, 2);
-                                clientTreeNode.Nodes.Add(clientNode1);
+                                TreeNode clientNode = new TreeNode(m.Name, 2, 2);
+                                clientTreeNode.Nodes.Add(clientNode);
                                 if (m.DocForm != null && m.DocForm.IsDisposed == false)
                                 {
                                     m.DocForm.Icon = Properties.Resources.StopI;
