@@ -18,7 +18,7 @@ namespace TCPUDP.Tests
             int port = FreePort();
             MyConnection c = Connect(port);
             Assert.True(WaitFor(() => c.WorkType == WorkTypeState.Error));
-            TcpListener peer = new TcpListener(IPAddress.Loopback, port);
+            peer = new TcpListener(IPAddress.Loopback, port);
             peer.Start();
             Assert.True(WaitFor(() => c.WorkType == WorkTypeState.Open, 4000));
             Assert.Equal(0, c.DocForm.retrytimes);
@@ -68,10 +68,7 @@ namespace TCPUDP.Tests
         public void DisconnectIsLoggedWithIsLog()
         {
             Program.ISLOG = true;
-            TcpListener peer = new TcpListener(IPAddress.Loopback, 0);
-            peer.Start();
-            MyConnection c = Connect(((IPEndPoint)peer.LocalEndpoint).Port);
-            Assert.True(WaitFor(() => c.WorkType == WorkTypeState.Open));
+            MyConnection c = Open();
             form.m_DisConnect_Click(null, null);
             string log = Path.Combine(Program.PATH, "Log", DateTime.Now.ToString("yyyyMMdd") + "Log.txt");
             Assert.Contains("-------DisConnectServer :0.0.0.0:0", File.ReadAllText(log));

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Windows.Forms;
 using Xunit;
@@ -10,17 +9,6 @@ namespace TCPUDP.Tests
 {
     public class SendTests : TestApp
     {
-        private TcpListener peer;
-
-        private MyConnection Open()
-        {
-            peer = new TcpListener(IPAddress.Loopback, 0);
-            peer.Start();
-            MyConnection c = Connect(((IPEndPoint)peer.LocalEndpoint).Port);
-            Assert.True(WaitFor(() => c.WorkType == WorkTypeState.Open));
-            return c;
-        }
-
         private static string TempFile(int length)
         {
             string path = Path.GetTempFileName();

@@ -56,11 +56,8 @@ namespace TCPUDP.Tests
         [Fact]
         public void ClientSendsHexAndShowsTheReply()
         {
-            int port = FreePort();
-            TcpListener peer = new TcpListener(IPAddress.Loopback, port);
-            peer.Start();
-            MyConnection c = Connect(port);
-            Assert.True(WaitFor(() => c.WorkType == WorkTypeState.Open && Tree.Nodes[0].Nodes[0].ImageIndex == 4));
+            MyConnection c = Open();
+            Assert.True(WaitFor(() => Tree.Nodes[0].Nodes[0].ImageIndex == 4));
             TcpClient p = peer.AcceptTcpClient();
             Get<CheckBox>(c.DocForm, "chkSendHex").Checked = true;
             Call(c.DocForm, "chkSendHex_Click", null, null);
@@ -77,11 +74,7 @@ namespace TCPUDP.Tests
         [Fact]
         public void SendRefusesAnEmptyBoxAndTextThatIsNotHex()
         {
-            int port = FreePort();
-            TcpListener peer = new TcpListener(IPAddress.Loopback, port);
-            peer.Start();
-            MyConnection c = Connect(port);
-            Assert.True(WaitFor(() => c.WorkType == WorkTypeState.Open));
+            MyConnection c = Open();
             Assert.Equal(new[] { "There is nothing to send!" }, Messages(() => Send(c, "")));
             Get<BTextBox>(c.DocForm, "txtSend").Text = "xyz";
             Get<CheckBox>(c.DocForm, "chkSendHex").Checked = true;

@@ -79,13 +79,28 @@ namespace TCPUDP.Tests
         }
 
         /// <summary>
-        /// Creates a TCP client of 127.0.0.1:port and connects it from the menu.
+        /// Creates a client of 127.0.0.1:port (of group:port for multicast) and connects it from
+        /// the menu.
         /// </summary>
-        internal MyConnection Connect(int port)
+        internal MyConnection Connect(int port, MyconnType type = MyconnType.TCP, string localPort = "0", string group = "")
         {
-            MyConnection c = NewConnForm.CreateConn(ModeState.Client, MyconnType.TCP, "127.0.0.1", port.ToString(), "0", "");
+            MyConnection c = NewConnForm.CreateConn(ModeState.Client, type, "127.0.0.1", port.ToString(), localPort, group);
             Select(c);
             form.m_Connect_Click(null, null);
+            return c;
+        }
+
+        /// <summary>
+        /// A TCP listener on 127.0.0.1, kept in peer, and a client connected to it.
+        /// </summary>
+        internal TcpListener peer;
+
+        internal MyConnection Open()
+        {
+            peer = new TcpListener(IPAddress.Loopback, 0);
+            peer.Start();
+            MyConnection c = Connect(((IPEndPoint)peer.LocalEndpoint).Port);
+            Assert.True(WaitFor(() => c.WorkType == WorkTypeState.Open));
             return c;
         }
 

@@ -64,9 +64,7 @@ namespace TCPUDP.Tests
         {
             UdpClient peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             int port = ((IPEndPoint)peer.Client.LocalEndPoint).Port;
-            MyConnection c = NewConnForm.CreateConn(ModeState.Client, MyconnType.UDP, "127.0.0.1", port.ToString(), "0", "");
-            Select(c);
-            form.m_Connect_Click(null, null);
+            MyConnection c = Connect(port, MyconnType.UDP);
             Assert.True(WaitFor(() => c.WorkType == WorkTypeState.Open && Tree.Nodes[0].Nodes[0].ImageIndex == 4));
             Send(c, "ping");
             IPEndPoint from = null;
@@ -83,9 +81,7 @@ namespace TCPUDP.Tests
             MyConnection server = StartServer(MyconnType.UDP组播, port, "239.1.2.3");
             Assert.Equal(IPAddress.Any, server.LocalPoint.Address);
             int clientPort = FreePort();
-            MyConnection c = NewConnForm.CreateConn(ModeState.Client, MyconnType.UDP组播, "", port.ToString(), clientPort.ToString(), "239.1.2.3");
-            Select(c);
-            form.m_Connect_Click(null, null);
+            MyConnection c = Connect(port, MyconnType.UDP组播, clientPort.ToString(), "239.1.2.3");
             Assert.True(WaitFor(() => c.WorkType == WorkTypeState.Open));
             Send(c, "hello group");
             Assert.True(WaitFor(() => Program.ServerClients.Count == 1 && Received(Program.ServerClients[0]) == "hello group"));
